@@ -28,6 +28,10 @@ namespace WebApp
         // This method gets called by the runtime. Use this method to add services to the container
         public void ConfigureServices(IServiceCollection services)
         {
+            services.AddLogging(logging => logging
+                .AddConfiguration(Configuration.GetSection("Logging"))
+                .AddConsole()
+                .AddDebug());
             services.Configure<System.Config.HttpClientConfig>(Configuration.GetSection("HttpClient"));
             // Each resolution of HttpClient, such as each CountryController, gets a new
             // HttpRestClient already pointed at the back end.
@@ -36,16 +40,13 @@ namespace WebApp
 
             // DefaultContractResolver keeps property names as declared instead of camel case, so
             // keys like Errors and Resource reach the browser unchanged.
-            services.AddMvc().AddJsonOptions(options =>
+            services.AddMvc(options => options.EnableEndpointRouting = false).AddNewtonsoftJson(options =>
             options.SerializerSettings.ContractResolver = new DefaultContractResolver());
         }
 
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
         public void Configure(IApplicationBuilder app, IHostingEnvironment env, ILoggerFactory loggerFactory)
         {
-            loggerFactory.AddConsole(Configuration.GetSection("Logging"));
-            loggerFactory.AddDebug();
-
             if (env.IsDevelopment())
             {
                 app.UseDeveloperExceptionPage();

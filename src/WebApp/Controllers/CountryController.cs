@@ -60,7 +60,7 @@ namespace WebApp.Controllers
                            { "searchFields", searchFields ?? "" }
                        };
 
-            var uri = new UriBuilder(this.apiClient.BaseAddress + this.apiUrl)
+            var uri = new UriBuilder(new Uri(this.apiClient.BaseAddress, this.apiUrl))
             {
                 Query = QueryHelpers.AddQueryString("", query)
             };
