@@ -132,5 +132,30 @@ namespace WebApp.Tests
             Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
             Assert.Contains($"Record with id {id} is not found", await missing.Content.ReadAsStringAsync());
         }
+
+        [Fact]
+        public async Task RootShowsTheGrid()
+        {
+            var page = await this.client.GetStringAsync("/");
+
+            Assert.Contains("/Country/Load", page);
+            Assert.Contains("__RequestVerificationToken", page);
+        }
+
+        [Fact]
+        public async Task AboutShowsItsMessage()
+        {
+            Assert.Contains("Your application description page.", await this.client.GetStringAsync("/Home/About"));
+        }
+
+        [Fact]
+        public async Task UnreachableBackEndGivesTheErrorPage()
+        {
+            this.backEnd.Dispose();
+
+            var response = await this.client.GetAsync("/Country/Load?offset=0&limit=10");
+            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+            Assert.Contains("An error occurred while processing your request.", await response.Content.ReadAsStringAsync());
+        }
     }
 }
