@@ -17,10 +17,10 @@ var textFields = new[] { "Code2", "Code3", "Name" };
 PropertyInfo Field(string name) =>
     typeof(CountryResource).GetProperty(name, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
 
-ResourceResult<CountryResource> Error(string message, string memberName = null)
+ResourceResult<CountryResource> Error(string message)
 {
     var result = new ResourceResult<CountryResource>();
-    result.Errors.Add(new ValidationError(message) { MemberName = memberName });
+    result.Errors.Add(new ValidationError(message));
     return result;
 }
 
