@@ -46,7 +46,7 @@ app.MapGet("/api/country/", (string sortBy, string sortDirection, int skip, int 
         {
             items = sortDirection == "desc" ? items.OrderByDescending(sortField.GetValue) : items.OrderBy(sortField.GetValue);
         }
-        return new LoadResult<CountryResource> { CountUnfiltered = countries.Count, Items = items.Skip(skip).Take(take).ToList() };
+        return new LoadResult<CountryResource> { CountFiltered = items.Count(), Items = items.Skip(skip).Take(take).ToList() };
     }
 });
 

@@ -5,7 +5,9 @@ using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -78,7 +80,7 @@ namespace WebApp.Tests
             var body = JObject.Parse(await this.client.GetStringAsync(
                 "/Country/Load?sort=Name&order=desc&offset=1&limit=1&search=E&searchFields=Name"));
 
-            Assert.Equal(4, (int)body["total"]);
+            Assert.Equal(2, (int)body["total"]);
             Assert.Equal(new[] { "Beta" }, body["rows"].Select(row => (string)row["Name"]));
         }
 
@@ -131,6 +133,28 @@ namespace WebApp.Tests
             var missing = await this.Post($"/Country/Delete/{id}");
             Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
             Assert.Contains($"Record with id {id} is not found", await missing.Content.ReadAsStringAsync());
+        }
+
+        [Fact]
+        public async Task SaveAndDeleteKeepTheStatusOfAPlainTextError()
+        {
+            var address = this.backEnd.ClientOptions.BaseAddress.ToString();
+            this.backEnd.Dispose();
+            await using var failing = WebApplication.Create();
+            failing.Urls.Add(address);
+            failing.MapGet("/api/country/create", () => new { });
+            failing.MapFallback(context =>
+            {
+                context.Response.StatusCode = StatusCodes.Status503ServiceUnavailable;
+                return context.Response.WriteAsync("Service Unavailable");
+            });
+            await failing.StartAsync();
+
+            var save = await this.Post("/Country/Edit", ("Id", "0"), ("Code2", "FR"), ("Code3", "FRA"), ("Name", "France"));
+            var form = await save.Content.ReadAsStringAsync();
+            Assert.Contains("Service Unavailable", form);
+            Assert.Contains("value=\"France\"", form);
+            Assert.Equal(HttpStatusCode.ServiceUnavailable, (await this.Post("/Country/Delete/1")).StatusCode);
         }
 
         [Fact]

@@ -69,11 +69,11 @@ namespace WebApp.Controllers
             {
                 var actionResponse = await httpResponse.Content.ReadAsStringAsync();
                 var response = JsonConvert.DeserializeObject<LoadResult<CountryResource>>(actionResponse);
-                // Only the total and rows fields are returned. total is CountUnfiltered from the
-                // back end.
+                // Only the total and rows fields are returned. total is CountFiltered from the
+                // back end, the records that match the search, so the pager fits the rows.
                 var returnValue = new
                 {
-                    total = response.CountUnfiltered,
+                    total = response.CountFiltered,
                     rows = response.Items
                 };
                 return Json(returnValue);
@@ -140,7 +140,7 @@ namespace WebApp.Controllers
                 using (var httpResponse = await httpMethod(apiUrl, content))
                 {
                     // Starts from the submitted data. Each branch below then replaces either
-                    // Resource or the whole result.
+                    // Resource or, for a readable error body, the whole result.
                     var result = new ResourceResult<CountryResource>(apiModel);
                     var stringResult = await httpResponse.Content.ReadAsStringAsync();
 
@@ -154,8 +154,11 @@ namespace WebApp.Controllers
                     else
                     {
                         // Error bodies are read as ResourceResult, so their errors and member
-                        // names can reach the form.
-                        result = JsonConvert.DeserializeObject<ResourceResult<CountryResource>>(stringResult);
+                        // names can reach the form. An empty or non-JSON body keeps the submitted
+                        // data, with the status as its error.
+                        var errorResult = ReadResult(stringResult);
+                        if (errorResult != null) result = errorResult;
+                        else result.Errors.Add(new ValidationError(httpResponse.ReasonPhrase));
                     }
 
                     // If Conflict occured add errors record
@@ -221,17 +224,33 @@ namespace WebApp.Controllers
             using (var httpResponse = await this.apiClient.DeleteAsync(url))
             {
                 var stringResult = await httpResponse.Content.ReadAsStringAsync();
-                // A non-OK body is read as ResourceResult and returned with the back end's status.
-                // OK returns an empty response.
+                // A non-OK body is read as ResourceResult, or null when it isn't one, and returned
+                // with the back end's status. OK returns an empty response.
                 if (httpResponse.StatusCode != System.Net.HttpStatusCode.OK)
                 {
-                    var result = JsonConvert.DeserializeObject<ResourceResult<CountryResource>>(stringResult);
+                    var result = ReadResult(stringResult);
                     return StatusCode(httpResponse.StatusCode.ToInt32(0), result);
                 }
                 else
                 {
                     return Content(null);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Reads a back-end error body as ResourceResult, or null when it is empty or not JSON, such
+        /// as a server's error page.
+        /// </summary>
+        private static ResourceResult<CountryResource> ReadResult(string body)
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<ResourceResult<CountryResource>>(body);
+            }
+            catch (JsonException)
+            {
+                return null;
             }
         }
     }
