@@ -46,7 +46,8 @@ app.MapGet("/api/country/", (string sortBy, string sortDirection, int skip, int 
         {
             items = sortDirection == "desc" ? items.OrderByDescending(sortField.GetValue) : items.OrderBy(sortField.GetValue);
         }
-        return new LoadResult<CountryResource> { CountFiltered = items.Count(), Items = items.Skip(skip).Take(take).ToList() };
+        var matches = items.ToList();
+        return new LoadResult<CountryResource> { CountFiltered = matches.Count, Items = matches.Skip(skip).Take(take).ToList() };
     }
 });
 
